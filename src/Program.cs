@@ -45,7 +45,7 @@ namespace SmartCardPluginStarter
 				}
 					
 				// Each pair is kept whole, key included, e.g. "XSCPServer=host", and passed to the
-				// jar in that form. A repeated key leaves the last match.
+				// jar in that form. A repeated key leaves the last match; a cookie of null is skipped.
 				foreach (string value in encodeInfo.Split(new char[] { '&' }))
 				{
 					if (value.Contains("XSCPServer="))
@@ -53,7 +53,7 @@ namespace SmartCardPluginStarter
 						XSCPServer = value;
 					}
 
-					if (value.Contains("XSCPCookie=") && !XSCPCookie.Equals("XSCPCookie=null"))
+					if (value.Contains("XSCPCookie=") && !value.Equals("XSCPCookie=null"))
 					{
 						XSCPCookie = value;
 					}
