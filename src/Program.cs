@@ -23,16 +23,16 @@ namespace SmartCardPluginStarter
 
 			string JarName = "XSCP.jar";
 
-			string semicolon_url_prefix = "xscpsmartcard://";
+			string xscp_url_prefix = "xscpsmartcard://";
 			string url_prefix = "smartcard://";
 			try
 			{
 				string encodeInfo;
-				if (args[0].IndexOf(semicolon_url_prefix) != -1)
+				if (args[0].IndexOf(xscp_url_prefix) != -1)
 				{
 					// Removing through the end of the prefix also drops anything before it, so
 					// only the text after the scheme is parsed.
-					encodeInfo = args[0].Remove(0,args[0].IndexOf(semicolon_url_prefix) + semicolon_url_prefix.Length);
+					encodeInfo = args[0].Remove(0,args[0].IndexOf(xscp_url_prefix) + xscp_url_prefix.Length);
 				}
 				else if (args[0].IndexOf(url_prefix) != -1)
 				{
