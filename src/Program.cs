@@ -77,13 +77,13 @@ namespace SmartCardPluginStarter
 				}
 				ProcessStartInfo startInfo=null;
 				//Get Executing  Directory Path.
-				string assemblyDiretoryPath = Directory.GetParent(Assembly.GetExecutingAssembly().Location).ToString();
+				string assemblyDirectoryPath = Directory.GetParent(Assembly.GetExecutingAssembly().Location).ToString();
 				if (XSCPEnableLog.Contains("XSCPEnableLog=true"))
 				{
 					// This gives "XSCPLogPath=" followed by the launcher's own directory.
-					XSCPLogPath +=assemblyDiretoryPath;
-						startInfo = new System.Diagnostics.ProcessStartInfo(Path.Combine(assemblyDiretoryPath, @"CurrentJRE\bin\java.exe"),
-						" -jar \"" + Path.Combine(assemblyDiretoryPath, JarName) + "\" " + QuoteArgument(XSCPEnableLog) + " " + QuoteArgument(XSCPLogPath) +
+					XSCPLogPath +=assemblyDirectoryPath;
+						startInfo = new System.Diagnostics.ProcessStartInfo(Path.Combine(assemblyDirectoryPath, @"CurrentJRE\bin\java.exe"),
+						" -jar \"" + Path.Combine(assemblyDirectoryPath, JarName) + "\" " + QuoteArgument(XSCPEnableLog) + " " + QuoteArgument(XSCPLogPath) +
 						" " + QuoteArgument(XSCPServer) + " "
 						+ QuoteArgument(XSCPCookie)
 						+ " " + QuoteArgument(XSCPSessionId)
@@ -92,8 +92,8 @@ namespace SmartCardPluginStarter
 				}
 				else
 				{
-					startInfo = new System.Diagnostics.ProcessStartInfo(Path.Combine(assemblyDiretoryPath, @"CurrentJRE\bin\javaw.exe"),
-						" -jar \"" + Path.Combine(assemblyDiretoryPath, JarName) + "\" " + QuoteArgument(XSCPServer) + " "
+					startInfo = new System.Diagnostics.ProcessStartInfo(Path.Combine(assemblyDirectoryPath, @"CurrentJRE\bin\javaw.exe"),
+						" -jar \"" + Path.Combine(assemblyDirectoryPath, JarName) + "\" " + QuoteArgument(XSCPServer) + " "
 						+ QuoteArgument(XSCPCookie)
 						+ " " + QuoteArgument(XSCPSessionId)
 						+ " " + QuoteArgument(XSCPServlet));
